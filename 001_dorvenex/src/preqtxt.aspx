@@ -1,0 +1,1 @@
+<%@ Page language="c#" Codebehind="preqtxt.aspx.cs" AutoEventWireup="false" Inherits="dorvenex.preqtxt" %>

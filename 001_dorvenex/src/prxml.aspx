@@ -1,0 +1,1 @@
+<%@ Page language="c#" Codebehind="prxml.aspx.cs" AutoEventWireup="false" Inherits="dorvenex.prxml" %>

@@ -1,0 +1,25 @@
+-- Dados pequenos dos testes (tests/run.sh): senha de todos os usuários "senha"
+INSERT INTO tUsuario VALUES (1, 'ana', 0x85EE0FE4F155A9AF2657D85054AD63CA, 2, 1);
+INSERT INTO tUsuario VALUES (2, 'bruno', 0x85EE0FE4F155A9AF2657D85054AD63CA, 1, 1);
+INSERT INTO tUsuario VALUES (3, 'carla', 0x85EE0FE4F155A9AF2657D85054AD63CA, 2, 0);
+INSERT INTO tFrota VALUES (10, 'Frota Sul', 'Transportes Ágil');
+INSERT INTO tFrota VALUES (20, 'Frota Norte', 'Transportes Ágil');
+INSERT INTO tVeiculo VALUES (100, 10, 'Caminhão 1', 'ABC1234', 1, 0);
+INSERT INTO tVeiculo VALUES (101, 10, 'Caminhão 2', 'DEF5678', 1, 0);
+INSERT INTO tVeiculo VALUES (200, 20, 'Carreta 1', 'GHI9012', 0, 0);
+INSERT INTO tTeleEvento VALUES (1, 100, '2026-12-03 08:00:00', -23.5, -46.6, 'São Paulo', 0, 1, 0, 0, 1000);
+INSERT INTO tTeleEvento VALUES (2, 100, '2026-12-03 09:05:07', -23.6, -46.7, 'Osasco', 2, 2, 60, 1, 1012);
+INSERT INTO tTeleEvento VALUES (3, 101, '2026-12-04 10:00:00', -22.9, -43.2, 'Niterói', 4, 6, 40, 1, 500);
+INSERT INTO tTeleEvento VALUES (4, 200, '2026-12-04 11:00:00', -3.7, -38.5, 'Fortaleza', 255, 9, 0, 0, 70);
+INSERT INTO tGridVeiculos VALUES (100, 2);
+INSERT INTO tGridVeiculos VALUES (101, 3);
+INSERT INTO tGridVeiculos VALUES (200, 4);
+INSERT INTO tUsuarioWebRastreador VALUES (1, 100);
+INSERT INTO tUsuarioWebRastreador VALUES (1, 101);
+INSERT INTO tFuncoesWeb VALUES (5, 'Bloquear', 1);
+INSERT INTO tClasses VALUES (1, 'Posto', 1);
+INSERT INTO tClasses VALUES (2, 'Cliente', 1);
+INSERT INTO tClasses VALUES (3, 'Oculta', 0);
+INSERT INTO tRefer VALUES (1, 'Base', 'Rua A', 'Centro', 'Santos', 'SP');
+INSERT INTO tRefer VALUES (2, 'Cliente X', NULL, 'Vila', 'Campinas', 'SP');
+INSERT INTO tReferUsuario VALUES (1, 1);
