@@ -75,7 +75,10 @@ namespace dorvenex
 					
 						drdConsulta.Read();
 
-						if(!drdConsulta.HasRows){
+						if(varRetorno == "-10")
+							//Login inexistente ou inativo: a resposta continua -10
+							drdConsulta.Close();
+						else if(!drdConsulta.HasRows){
 							//Caso não encontre um usuário no banco de dados
 							varRetorno = "-20";
 							drdConsulta.Close();
