@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
-# Builds and starts dorvenex on 127.0.0.1: the SQL Server stand-in (stubs/SqlServerStandIn) with a
-# database made afresh from 001_dorvenex/db/schema.sql (and any T-SQL data file named here), then
-# fastcgi-mono-server4 and nginx. "start.sh stop" stops them.
+# Compila e inicia o dorvenex em 127.0.0.1: o substituto do SQL Server (stubs/SqlServerStandIn) com o
+# banco criado de novo a partir de 001_dorvenex/db/schema.sql (e dos arquivos T-SQL de dados passados aqui),
+# depois fastcgi-mono-server4 e nginx. "start.sh stop" os encerra.
 set -e
 cd "$(dirname "$0")"
 mkdir -p .run
@@ -10,8 +10,9 @@ for p in nginx fastcgi standin; do
 	rm -f .run/$p.pid
 done
 [ "$1" = stop ] && exit 0
-dotnet build -v q -nologo 001_dorvenex/dorvenex.csproj > .run/build.log || { cat .run/build.log; exit 1; }
-dotnet build -v q -nologo stubs/SqlServerStandIn > .run/build-standin.log || { cat .run/build-standin.log; exit 1; }
+for projeto in 001_dorvenex/dorvenex.csproj 002_PersistDataLayer/exemplo stubs/SqlServerStandIn; do
+	dotnet build -v q -nologo $projeto > .run/build.log || { cat .run/build.log; exit 1; }
+done
 rm -f .run/dorvenex.db
 dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll 14330 .run/dorvenex.db 001_dorvenex/db/schema.sql "$@" > .run/standin.log 2>&1 &
 echo $! > .run/standin.pid
@@ -23,4 +24,9 @@ fastcgi-mono-server4 /applications=/:"$PWD/001_dorvenex/src" /socket=tcp:127.0.0
 echo $! > .run/fastcgi.pid
 nginx -p "$PWD/" -c host/nginx.conf &
 echo $! > .run/nginx.pid
+# a primeira requisição compila as páginas: espera por ela
+for i in $(seq 120); do
+	curl -sf -o /dev/null http://127.0.0.1:8088/Versao.aspx && break
+	sleep 1
+done
 echo "dorvenex: http://127.0.0.1:8088/"
