@@ -94,6 +94,10 @@ rm -f $jar
 confere "exemplo do PersistDataLayer" "$(mono 002_PersistDataLayer/exemplo/bin/Debug/net48/Exemplo.exe 'Data Source=127.0.0.1,14330;User ID=exemplo;Password=exemplo')" \
 	'^<tExemplo Id="1" Nome="Veiculo 1" Ativo="1" Preco="10.25" Peso="1.5" Data="2026-12-01 09:05:07" /> <tExemplo Id="2" Nome="Veiculo 2" Ativo="0" Preco="20.5" Peso="3" Data="2026-12-02 09:05:07" /> <tExemplo Id="1" Nome="Veiculo 1" />$'
 
+# Um comando que falha no banco chega à página de erro
+sqlite3 .run/dorvenex.db "ALTER TABLE tClasses RENAME TO tClassesX"
+confere "erro do banco desvia" "$(desvio 'prxml.aspx?op=1140')" "erroiaw.aspx\?pag=prxml.aspx&rot=OP1140&.*no\+such\+table"
+
 bash start.sh stop
 echo "$passou passed, $falhou failed"
 [ $falhou -eq 0 ]

@@ -434,7 +434,7 @@ namespace dorvenex
 		{
 			String quryString = Request.ServerVariables.Get("QUERY_STRING");
 			string remoteIP = Request.ServerVariables.Get("REMOTE_ADDR");
-			Response.Redirect("erroiaw.aspx?pag=" + pagina + "&rot=" + rotina + "&src=" + srce + "&msg=" + mensagem + "&ip=" + remoteIP + "&qry=" + quryString);
+			Response.Redirect("erroiaw.aspx?pag=" + Server.UrlEncode(pagina) + "&rot=" + Server.UrlEncode(rotina) + "&src=" + Server.UrlEncode(srce) + "&msg=" + Server.UrlEncode(mensagem) + "&ip=" + Server.UrlEncode(remoteIP) + "&qry=" + Server.UrlEncode(quryString));
 		}
 				
 		#region Web Form Designer generated code
