@@ -10,6 +10,7 @@ INSERT INTO tVeiculo VALUES (200, 20, 'Carreta 1', 'GHI9012', 0, 0);
 INSERT INTO tTeleEvento VALUES (1, 100, '2026-12-03 08:00:00', -23.5, -46.6, 'São Paulo', 0, 1, 0, 0, 1000);
 INSERT INTO tTeleEvento VALUES (2, 100, '2026-12-03 09:05:07', -23.6, -46.7, 'Osasco', 2, 2, 60, 1, 1012);
 INSERT INTO tTeleEvento VALUES (3, 101, '2026-12-04 10:00:00', -22.9, -43.2, 'Niterói', 4, 6, 40, 1, 500);
+INSERT INTO tTeleEvento VALUES (5, 100, '2026-12-05 07:00:00', -23.7, -46.8, 'Cotia', 3, 5, 10, 1, 1030);
 INSERT INTO tTeleEvento VALUES (4, 200, '2026-12-04 11:00:00', -3.7, -38.5, 'Fortaleza', 255, 9, 0, 0, 70);
 INSERT INTO tGridVeiculos VALUES (100, 2);
 INSERT INTO tGridVeiculos VALUES (101, 3);
