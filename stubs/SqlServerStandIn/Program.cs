@@ -62,7 +62,7 @@ static class StandIn
 					Send(s, ms.ToArray());
 				}
 			}
-			catch (IOException) { }
+			catch (Exception) { } // the client went away, or sent what is not served: the connection closes
 		}
 	}
 
