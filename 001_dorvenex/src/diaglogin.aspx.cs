@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Text;
-using System.Web.UI.WebControls;
 using PersistDataLayer;
 
 namespace dorvenex

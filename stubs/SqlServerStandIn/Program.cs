@@ -166,9 +166,7 @@ static class StandIn
 					case 0x6D: return n == 4 ? BitConverter.ToSingle(d) : BitConverter.ToDouble(d);
 					case 0x6E: return (n == 4 ? BitConverter.ToInt32(d) : ((long)BitConverter.ToInt32(d) << 32) | BitConverter.ToUInt32(d, 4)) / 10000.0;
 					default:
-						DateTime day = new DateTime(1900, 1, 1);
-						return TSql.DateText(n == 4 ? day.AddDays(BitConverter.ToUInt16(d)).AddMinutes(BitConverter.ToUInt16(d, 2))
-							: day.AddDays(BitConverter.ToInt32(d)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(d, 4) * 10 / 3.0)));
+						return TSql.DateText(new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(d)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(d, 4) * 10 / 3.0)));
 				}
 			}
 			case 0x6A: case 0x6C:

@@ -11,9 +11,8 @@ static class TSql
 
 	public static void AddFunctions(SqliteConnection db)
 	{
-		// convert(char(n), expr[, style]): style 103 gives dd/mm/yyyy, 108 hh:mi:ss; char(n) pads or cuts to n
+		// convert(char(n), expr, style): style 103 gives dd/mm/yyyy, 108 hh:mi:ss; char(n) pads or cuts to n
 		db.CreateFunction("conv", (long n, object value, long style) => Convert(n, value, style));
-		db.CreateFunction("conv", (long n, object value) => Convert(n, value, 0));
 	}
 
 	static string Convert(long n, object value, long style)
@@ -33,7 +32,7 @@ static class TSql
 	{
 		Match m = Regex.Match(sql, @"^(?:\s|--[^\n]*\n)*create\s+proc(?:edure)?\s+(\w+)(.*?)\bas\b(.*)$", Options);
 		if (!m.Success) return false;
-		string[] dates = Regex.Matches(m.Groups[2].Value, @"(@\w+)\s+(?:small)?datetime\b", Options).Select(p => p.Groups[1].Value).ToArray();
+		string[] dates = Regex.Matches(m.Groups[2].Value, @"(@\w+)\s+datetime\b", Options).Select(p => p.Groups[1].Value).ToArray();
 		procedures[m.Groups[1].Value] = (dates, m.Groups[3].Value);
 		return true;
 	}
