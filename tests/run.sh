@@ -8,10 +8,12 @@ confere() { # nome, texto obtido, padrão esperado (grep -E, o texto todo numa l
 	if printf '%s' "$2" | tr '\n' ' ' | grep -qE -- "$3"; then passou=$((passou+1))
 	else falhou=$((falhou+1)); printf 'FALHOU: %s\n  obtido: %s\n  esperado: %s\n' "$1" "$2" "$3"; fi
 }
-txt() { curl -s "$P/preqtxt.aspx?$1"; }
-xml() { curl -s "$P/prxml.aspx?$1"; }
-desvio() { curl -s -o /dev/null -w '%{redirect_url}' "$P/$1"; }
+jar=$(mktemp) # a sessão: as operações com uid valem só para o usuário que entrou
+txt() { curl -s -b $jar -c $jar "$P/preqtxt.aspx?$1"; }
+xml() { curl -s -b $jar -c $jar "$P/prxml.aspx?$1"; }
+desvio() { curl -s -b $jar -o /dev/null -w '%{redirect_url}' "$P/$1"; }
 bash start.sh tests/dados.sql || exit 1
+xml 'op=110&us=ana&sn=senha' >/dev/null
 
 # Versão, erros
 versao=$(sed -n 's/.*key="Version" value="\([^"]*\)".*/\1/p' 001_dorvenex/src/Web.config)
@@ -28,7 +30,9 @@ confere "prxml desvia o erro" "$(desvio 'prxml.aspx?op=110')" "erroiaw.aspx\?pag
 # preqtxt: consultas
 linha220="#10#Frota Sul#100#Caminhão 1#ABC1234#03/12/2026 09:05:07  #-23.6#-46.7#Osasco#Leste#Em Trânsito#60#1#1012<BR>"
 confere "210 frotas do usuário" "$(txt 'op=210&uid=1')" "^#10#Frota Sul#<BR>$"
-confere "210 usuário sem frota" "$(txt 'op=210&uid=9')" "^#-10$"
+confere "210 usuário sem frota" "$(jar=$(mktemp); xml 'op=110&us=davi&sn=senha' >/dev/null; txt 'op=210&uid=4')" "^#-10$"
+confere "uid fora da sessão desvia" "$(jar=/dev/null desvio 'preqtxt.aspx?op=1110&uid=1&vid=200&sl=1'; desvio 'preqtxt.aspx?op=210&uid=4'; desvio 'prxml.aspx?op=1150&uid=4&sl=T'; txt 'op=210&uid=1')" \
+	"erroiaw.aspx\?pag=preqtxt.aspx&rot=OP1110&.*erroiaw.aspx\?pag=preqtxt.aspx&rot=OP210&.*erroiaw.aspx\?pag=prxml.aspx&rot=OP1150&.*#10#Frota Sul#<BR>$"
 confere "220 veículos da frota" "$(txt 'op=220&uid=1&fid=10')" "^$linha220#10#Frota Sul#101#Caminhão 2#DEF5678#.*#Niteroi#Sul#Rastreado#40#1#500<BR>$"
 confere "225 todos os veículos" "$(txt 'op=225')" "^$linha220.*#Niterói#Sul#Rastreado#40#1#500<BR>$"
 confere "225 filtrado" "$(txt 'op=225&fid=10&vid=100')" "^$linha220$"
@@ -77,7 +81,7 @@ confere "preqtxt 1150 visto em prxml 1150" "$(txt 'op=1150&vid=2&uid=1&sl=1'; xm
 confere "1170 sem veículo" "$(xml 'op=1170&idfunc=5&ct=zzz')" "<Erro><NoValue>0</NoValue></Erro>$"
 
 # diaglogin.aspx e a página inicial
-jar=$(mktemp)
+: > $jar # sem a sessão da operação 110
 entra() {
 	local pag=$(curl -s -b $jar -c $jar $P/diaglogin.aspx)
 	curl -s -b $jar -c $jar -L --data-urlencode "__VIEWSTATE=$(echo "$pag" | sed -n 's/.*id="__VIEWSTATE" value="\([^"]*\)".*/\1/p')" \
@@ -92,7 +96,7 @@ rm -f $jar
 
 # PersistDataLayer: o exemplo
 confere "exemplo do PersistDataLayer" "$(mono 002_PersistDataLayer/exemplo/bin/Debug/net48/Exemplo.exe 'Data Source=127.0.0.1,14330;User ID=exemplo;Password=exemplo')" \
-	'^<tExemplo Id="1" Nome="Veiculo 1" Ativo="1" Preco="10.25" Peso="1.5" Data="2026-12-01 09:05:07" /> <tExemplo Id="2" Nome="Veiculo 2" Ativo="0" Preco="20.5" Peso="3" Data="2026-12-02 09:05:07" /> <tExemplo Id="1" Nome="Veiculo 1" />$'
+	'^<tExemplo Id="1" Nome="Veiculo 1" Ativo="1" Preco="10.25" Peso="1.5" Data="2026-12-01 09:05:07" /> <tExemplo Id="2" Nome="Veiculo 2" Ativo="0" Preco="20.5" Peso="3" Data="2026-12-02 09:05:07" /> <tExemplo Id="1" Nome="Veiculo 1" /> Id 2$'
 
 # Um comando que falha no banco chega à página de erro
 sqlite3 .run/dorvenex.db "ALTER TABLE tClasses RENAME TO tClassesX"

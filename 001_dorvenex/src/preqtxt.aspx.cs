@@ -25,6 +25,10 @@ namespace dorvenex {
 			string myq="";
 			#endregion
 
+			// As operações com usuário (uid) valem só para o usuário da sessão (diaglogin.aspx ou prxml.aspx op 110)
+			if (Request["uid"]!=null && Request["uid"]!=(string)Session["UsuarioId"])
+				desviarPaginaErro("preqtxt.aspx","OP"+op,"Sessão","Usuário fora da sessão: "+Request["uid"]);
+
 			switch (op) {
 
 				#region 210 - Pega Frotas x Usuário
@@ -251,6 +255,7 @@ namespace dorvenex {
 							else {
 								Response.Write("#"+ "0");
 							}
+							ret.Close();
 
 					} catch (System.Exception ex) {
 						desviarPaginaErro("preqtxt.aspx","OP940",ex.Source,ex.Message);
@@ -267,6 +272,7 @@ namespace dorvenex {
 							Response.Write("#"+vp.GetValue(0).ToString());
 						else
 							Response.Write("#"+"-1");
+						vp.Close();
 					} catch (System.Exception ex) {
 						desviarPaginaErro("preqtxt.aspx","OP945",ex.Source,ex.Message);
 					}
@@ -408,7 +414,7 @@ namespace dorvenex {
 						c.AddParameter("@pidRefer",Convert.ToInt16(Request["vid"]));
 						c.AddParameter("@pUsuarioId",Convert.ToInt16(Request["uid"]));
 						c.AddParameter("@pSelecionado",Convert.ToInt16(Request["sl"]));
-						c.ExecuteSpDataReader("webOP1150TXT");
+						c.ExecuteSpDataReader("webOP1150TXT").Close();
 						Response.Write("#0");
 					} catch (System.Exception ex) {
 						desviarPaginaErro("preqtxt.aspx","OP1150",ex.Source,ex.Message);

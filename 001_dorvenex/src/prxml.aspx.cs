@@ -31,6 +31,9 @@ namespace dorvenex
 			DataLayer dlnConsulta = new DataLayer();
 			//Cria a instancia de leitura de dados
 			SqlDataReader drdConsulta = null;
+			//As operações com usuário (uid) valem só para o usuário da sessão (diaglogin.aspx ou operação 110)
+			if(Request["uid"] != null && Request["uid"] != (string)Session["UsuarioId"])
+				this.desviarPaginaErro("prxml.aspx", "OP" + varOperacao, "Sessão", "Usuário fora da sessão: " + Request["uid"]);
 			//Cria a instancia do formato XML
 			XmlTextWriter tmpXmlWriter=new XmlTextWriter(Response.OutputStream, System.Text.Encoding.UTF8);
 			tmpXmlWriter.WriteStartDocument();
@@ -95,10 +98,13 @@ namespace dorvenex
 								else
 								{
 									varRetorno = drdConsulta.GetValue(0).ToString();
+									//Guarda o usuário validado para as operações com uid
+									Session["UsuarioId"] = varRetorno;
 								}
 								drdConsulta.Close();
 							}
 						}
+						Conecta.Close();
 						//Escreve o arquivo no formato xml
 
 						tmpXmlWriter.WriteStartElement("Validacao");							

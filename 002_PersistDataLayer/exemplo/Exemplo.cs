@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Xml;
 using PersistDataLayer;
 
@@ -6,8 +7,8 @@ namespace PersistDataLayer.Exemplo
 {
     /// <summary>
     /// Example of the DataLayer calls that no page uses: DataLayer(string), ExecuteSql,
-    /// the enum, double, DateTime, bool and decimal AddParameter overloads, ExecuteSpXmlReader
-    /// and ExecuteSqlXmlReader. Usage: Exemplo.exe "connection string"
+    /// the enum, double, DateTime, bool and decimal AddParameter overloads, ExecuteSpXmlReader,
+    /// ExecuteSqlXmlReader and AddParamForQuery. Usage: Exemplo.exe "connection string"
     /// </summary>
     public class Exemplo
     {
@@ -33,6 +34,12 @@ namespace PersistDataLayer.Exemplo
             oDl.AddParameter("@Id", 1L);
             Escreve(oDl.ExecuteSpXmlReader("exemploLista"));
             Escreve(oDl.ExecuteSqlXmlReader("SELECT Id, Nome FROM tExemplo WHERE Ativo = 1 FOR XML AUTO"));
+
+            oDl.AddParamForQuery("@Nome", "Veiculo 2");
+            SqlDataReader oDr = oDl.ExecuteSqlDataReader("SELECT Id FROM tExemplo WHERE Nome = @Nome");
+            while (oDr.Read())
+                Console.WriteLine("Id " + oDr.GetValue(0));
+            oDr.Close();
         }
 
         private static void Escreve(XmlReader oReader)

@@ -41,6 +41,7 @@ namespace PersistDataLayer
         /// </summary>
         private System.Collections.ArrayList m_oParmList = new System.Collections.ArrayList();
         private SqlConnection oCn = null;
+        private SqlParameterCollection m_oSpParmList = null;
 
         /// <summary>
         /// Reads the ConnectionString app setting. If that key is missing, the field is null and
@@ -81,8 +82,14 @@ namespace PersistDataLayer
             oCmd.Connection = oCn;
             oCmd.CommandType = System.Data.CommandType.Text;
             oCn.Open();
-            oCmd.ExecuteNonQuery();
-            Disconnect(oCn);
+            try
+            {
+                oCmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                Disconnect(oCn);
+            }
         }
 
         public SqlDataReader ExecuteSqlDataReader(string sSql)
@@ -151,8 +158,24 @@ namespace PersistDataLayer
             // Store Procedure init
             m_oParmList.Clear();
             oCn.Open();
-            oCmd.ExecuteNonQuery();
-            Disconnect(oCn);
+            try
+            {
+                oCmd.ExecuteNonQuery();
+                // Kept so that output and return values can be read with GetParameterValue
+                m_oSpParmList = oCmd.Parameters;
+            }
+            finally
+            {
+                Disconnect(oCn);
+            }
+        }
+
+        /// <summary>
+        /// Value of an output, input-output or return-value parameter of the last ExecuteSp.
+        /// </summary>
+        public object GetParameterValue(string sParameterName)
+        {
+            return m_oSpParmList[sParameterName].Value;
         }
 
         public SqlDataReader ExecuteSpDataReader(string sProcName)
@@ -308,9 +331,9 @@ namespace PersistDataLayer
             Parameter oP = null;
             lD = ParameterDirection.Input;
             lP = SqlDbType.DateTime;
-            // The date is sent as text in the current culture's format. SQL Server must be able to
-            // parse that text back into a DateTime.
-            oP = new Parameter(sParameterName, lP, lD, 8, dValue.ToString());
+            // The date is held as text with its milliseconds, in a form that parses back in any
+            // culture.
+            oP = new Parameter(sParameterName, lP, lD, 8, dValue.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
             m_oParmList.Add(oP);
         }
 
@@ -344,7 +367,7 @@ namespace PersistDataLayer
         {
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.ReturnValue;
+            lD = ParameterDirection.Input;
             oP = new Parameter(sParameterName, lD, oValue.ToString());
             m_oParmList.Add(oP);
         }
@@ -434,12 +457,13 @@ namespace PersistDataLayer
             Direction = lPdirection;
         }
         /// <summary>
-        /// DataType and Size keep their defaults here, SqlDbType value 0 and 0, so the SqlParameter
-        /// built from this object gets that type and size.
+        /// The value is text, so it goes as VarChar of its own length, as in AddParameter(string, string).
         /// </summary>
         public Parameter(string sParameterName, ParameterDirection lPdirection, string sValue)
         {
             ParameterName = sParameterName;
+            DataType = SqlDbType.VarChar;
+            Size = sValue.Length;
             Value = sValue;
             Direction = lPdirection;
         }
