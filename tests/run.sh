@@ -30,7 +30,7 @@ confere "prxml desvia o erro" "$(desvio 'prxml.aspx?op=110')" "erroiaw.aspx\?pag
 # preqtxt: consultas
 linha220="#10#Frota Sul#100#Caminhão 1#ABC1234#03/12/2026 09:05:07  #-23.6#-46.7#Osasco#Leste#Em Trânsito#60#1#1012<BR>"
 confere "210 frotas do usuário" "$(txt 'op=210&uid=1')" "^#10#Frota Sul#<BR>$"
-confere "210 usuário sem frota" "$(jar=$(mktemp); xml 'op=110&us=davi&sn=senha' >/dev/null; txt 'op=210&uid=4')" "^#-10$"
+confere "210 usuário sem frota" "$(jar=$jar.davi; xml 'op=110&us=davi&sn=senha' >/dev/null; txt 'op=210&uid=4')" "^#-10$"
 confere "uid fora da sessão desvia" "$(jar=/dev/null desvio 'preqtxt.aspx?op=1110&uid=1&vid=200&sl=1'; desvio 'preqtxt.aspx?op=210&uid=4'; desvio 'prxml.aspx?op=1150&uid=4&sl=T'; txt 'op=210&uid=1')" \
 	"erroiaw.aspx\?pag=preqtxt.aspx&rot=OP1110&.*erroiaw.aspx\?pag=preqtxt.aspx&rot=OP210&.*erroiaw.aspx\?pag=prxml.aspx&rot=OP1150&.*#10#Frota Sul#<BR>$"
 confere "220 veículos da frota" "$(txt 'op=220&uid=1&fid=10')" "^$linha220#10#Frota Sul#101#Caminhão 2#DEF5678#.*#Niteroi#Sul#Rastreado#40#1#500<BR>$"
@@ -92,7 +92,7 @@ confere "sem sessão vai ao login" "$(curl -s -b $jar -c $jar -o /dev/null -w '%
 confere "senha errada fica no login" "$(entra ana errada)" "lblMensagem\">Senha incorreta.<"
 confere "login chega ao início" "$(entra ana senha)" "lblTitulo\">dorvenex - Rastreamento de Veículos<.*lblUsuarioBarra\">ana<.*lblDataBarra\">$(date +%d/%m/%Y)<"
 confere "Sair encerra a sessão" "$(curl -s -b $jar -c $jar $P/diaglogin.aspx >/dev/null; curl -s -b $jar -c $jar -o /dev/null -w '%{redirect_url}' $P/default.aspx)" "/diaglogin.aspx$"
-rm -f $jar
+rm -f $jar $jar.davi
 
 # PersistDataLayer: o exemplo
 confere "exemplo do PersistDataLayer" "$(mono 002_PersistDataLayer/exemplo/bin/Debug/net48/Exemplo.exe 'Data Source=127.0.0.1,14330;User ID=exemplo;Password=exemplo')" \
