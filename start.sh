@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Compila e inicia o dorvenex em 127.0.0.1: o substituto do SQL Server (stubs/SqlServerStandIn) com o
-# banco criado de novo a partir de 001_dorvenex/db/schema.sql (e dos arquivos T-SQL de dados passados aqui),
+# banco criado de novo a partir de dorvenex/db/schema.sql (e dos arquivos T-SQL de dados passados aqui),
 # depois fastcgi-mono-server4 e nginx. "start.sh stop" os encerra.
 set -e
 cd "$(dirname "$0")"
@@ -10,17 +10,17 @@ for p in nginx fastcgi standin; do
 	rm -f .run/$p.pid
 done
 [ "$1" = stop ] && exit 0
-for projeto in 001_dorvenex/dorvenex.csproj 002_PersistDataLayer/exemplo stubs/SqlServerStandIn; do
+for projeto in dorvenex/dorvenex.csproj PersistDataLayer/exemplo stubs/SqlServerStandIn; do
 	dotnet build -v q -nologo $projeto > .run/build.log || { cat .run/build.log; exit 1; }
 done
 rm -f .run/dorvenex.db
-dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll 14330 .run/dorvenex.db 001_dorvenex/db/schema.sql "$@" > .run/standin.log 2>&1 &
+dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll 14330 .run/dorvenex.db dorvenex/db/schema.sql "$@" > .run/standin.log 2>&1 &
 echo $! > .run/standin.pid
 until grep -q "stand-in on" .run/standin.log; do
 	kill -0 "$(cat .run/standin.pid)" 2>/dev/null || { cat .run/standin.log; exit 1; }
 	sleep 0.2
 done
-fastcgi-mono-server4 /applications=/:"$PWD/001_dorvenex/src" /socket=tcp:127.0.0.1:9088 > .run/fastcgi.log 2>&1 &
+fastcgi-mono-server4 /applications=/:"$PWD/dorvenex/src" /socket=tcp:127.0.0.1:9088 > .run/fastcgi.log 2>&1 &
 echo $! > .run/fastcgi.pid
 nginx -p "$PWD/" -c host/nginx.conf &
 echo $! > .run/nginx.pid

@@ -16,14 +16,14 @@ bash start.sh tests/dados.sql || exit 1
 xml 'op=110&us=ana&sn=senha' >/dev/null
 
 # Versão, erros
-versao=$(sed -n 's/.*key="Version" value="\([^"]*\)".*/\1/p' 001_dorvenex/src/Web.config)
+versao=$(sed -n 's/.*key="Version" value="\([^"]*\)".*/\1/p' dorvenex/src/Web.config)
 confere "Versao.aspx mostra a versão" "$(curl -s $P/Versao.aspx)" "lblNumVersao\">\[ $versao \]<"
 confere "preqtxt sem op" "$(txt)" "<dorvenex><versao>$versao</versao></dorvenex>$"
 confere "prxml sem op" "$(xml)" "<controle><versao>$versao</versao></controle>$"
 marca="a&b \"t$$\""
 confere "erroiaw codifica os campos" "$(curl -s -G $P/erroiaw.aspx --data-urlencode "pag=$marca" -d rot=R1 -d src=S1)" \
 	"lblPagina\">a&amp;b &quot;t$$&quot;<.*lblRotina\">R1<.*lblSource\">S1<.*lblMensagem\">\[Vazio\]<"
-confere "erroiaw grava o log do dia" "$(tail -1 001_dorvenex/src/errorLog/$(date +%d%m%Y).log)" $'\t'"$marca"$'\t\\[Vazio\\]\t\\[Vazio\\]\t\\[Vazio\\]'
+confere "erroiaw grava o log do dia" "$(tail -1 dorvenex/src/errorLog/$(date +%d%m%Y).log)" $'\t'"$marca"$'\t\\[Vazio\\]\t\\[Vazio\\]\t\\[Vazio\\]'
 confere "preqtxt desvia o erro" "$(desvio 'preqtxt.aspx?op=970&vid=100&din=xx&dif=yy')" "erroiaw.aspx\?pag=preqtxt.aspx&rot=OP970&"
 confere "prxml desvia o erro" "$(desvio 'prxml.aspx?op=110')" "erroiaw.aspx\?pag=prxml.aspx&rot=OP110&"
 
@@ -95,7 +95,7 @@ confere "Sair encerra a sessão" "$(curl -s -b $jar -c $jar $P/diaglogin.aspx >/
 rm -f $jar $jar.davi
 
 # PersistDataLayer: o exemplo
-confere "exemplo do PersistDataLayer" "$(mono 002_PersistDataLayer/exemplo/bin/Debug/net48/Exemplo.exe 'Data Source=127.0.0.1,14330;User ID=exemplo;Password=exemplo')" \
+confere "exemplo do PersistDataLayer" "$(mono PersistDataLayer/exemplo/bin/Debug/net48/Exemplo.exe 'Data Source=127.0.0.1,14330;User ID=exemplo;Password=exemplo')" \
 	'^<tExemplo Id="1" Nome="Veiculo 1" Ativo="1" Preco="10.25" Peso="1.5" Data="2026-12-01 09:05:07" /> <tExemplo Id="2" Nome="Veiculo 2" Ativo="0" Preco="20.5" Peso="3" Data="2026-12-02 09:05:07" /> <tExemplo Id="1" Nome="Veiculo 1" /> Id 2$'
 
 # Um comando que falha no banco chega à página de erro
