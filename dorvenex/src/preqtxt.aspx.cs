@@ -69,7 +69,7 @@ namespace dorvenex {
 									"#"+dr.GetValue(5).ToString()+
 									"#"+dr.GetValue(6).ToString()+
 									"#"+dr.GetValue(7).ToString()+
-									"#"+ta(dr.GetValue(8).ToString())+
+									"#"+tiraAcentos(dr.GetValue(8).ToString())+
 									"#"+dr.GetValue(9).ToString()+
 									"#"+dr.GetValue(10).ToString()+
 									"#"+dr.GetValue(11).ToString()+
@@ -166,19 +166,19 @@ namespace dorvenex {
 				#region 250 - Teleeventos da Posição do Veículo
 				case 250 :
 					try {
-						int wid = 0;
-						if (Request["uid"]!="") wid = Convert.ToInt16(Request["uid"]);
-						c.AddParameter("@pUsuarioId",wid);
+						int usuarioId = 0;
+						if (Request["uid"]!="") usuarioId = Convert.ToInt16(Request["uid"]);
+						c.AddParameter("@pUsuarioId",usuarioId);
 						dr = c.ExecuteSpDataReader("webOP0250TXT");
 						if (dr.HasRows) {
 							while (dr.Read()) {
 								Response.Write
-									("#"+ta(dr.GetValue(0).ToString())+
-									"#"+ta(dr.GetValue(1).ToString())+
+									("#"+tiraAcentos(dr.GetValue(0).ToString())+
+									"#"+tiraAcentos(dr.GetValue(1).ToString())+
 									"#"+dr.GetValue(2).ToString()+
-									"#"+ta(dr.GetValue(3).ToString())+
-									"#"+ta(dr.GetValue(4).ToString())+
-									"#"+ta(dr.GetValue(5).ToString())+
+									"#"+tiraAcentos(dr.GetValue(3).ToString())+
+									"#"+tiraAcentos(dr.GetValue(4).ToString())+
+									"#"+tiraAcentos(dr.GetValue(5).ToString())+
 									"#"+dr.GetValue(6).ToString()+
 									"#"+dr.GetValue(7).ToString()+
 									"#"+dr.GetValue(8).ToString()+
@@ -204,14 +204,14 @@ namespace dorvenex {
 							while (dr.Read()) {
 								Response.Write
 									("#"+dr.GetValue(0).ToString()+
-									"#"+ta(dr.GetValue(1).ToString())+
+									"#"+tiraAcentos(dr.GetValue(1).ToString())+
 									"#"+dr.GetValue(2).ToString()+
-									"#"+ta(dr.GetValue(3).ToString())+
+									"#"+tiraAcentos(dr.GetValue(3).ToString())+
 									"#"+dr.GetValue(4).ToString()+
 									"#"+dr.GetValue(5).ToString()+
 									"#"+dr.GetValue(6).ToString()+
 									"#"+dr.GetValue(7).ToString()+
-									"#"+ta(dr.GetValue(8).ToString())+
+									"#"+tiraAcentos(dr.GetValue(8).ToString())+
 									"#"+dr.GetValue(9).ToString()+
 									"#"+dr.GetValue(10).ToString()+
 									"#"+dr.GetValue(11).ToString()+
@@ -233,11 +233,11 @@ namespace dorvenex {
 				case 940 :
 					try {
 							Response.Write("#" + "10");
-							DateTime d2 = Convert.ToDateTime(System.DateTime.Now,new System.Globalization.CultureInfo("pt-BR",false));
+							DateTime agora = System.DateTime.Now;
 							
 							c.AddParameter("@IdUsuario"		,Convert.ToInt16(Request["uid"]));
 							c.AddParameter("@CodMsg"		,Convert.ToInt16(Request["codmsg"]));
-							c.AddParameter("@DataHora"		,d2.Year+"-"+d2.Month+"-"+d2.Day+" "+d2.Hour+":"+d2.Minute+":"+d2.Second);
+							c.AddParameter("@DataHora"		,agora.Year+"-"+agora.Month+"-"+agora.Day+" "+agora.Hour+":"+agora.Minute+":"+agora.Second);
 							c.AddParameter("@IdTerminal"	,Convert.ToInt32(Request["vid"]));
 							c.AddParameter("@TextoMsg"		,Request["msg"]);
 							c.AddParameter("@StsConfirmacao","");
@@ -245,7 +245,7 @@ namespace dorvenex {
 							c.ExecuteSp("webOP0940TXT");
 							
 							c.AddParameter("@IdUsuario"		,Convert.ToInt16(Request["uid"]));
-							c.AddParameter("@DataHora"		,d2.Year+"-"+d2.Month+"-"+d2.Day+" "+d2.Hour+":"+d2.Minute+":"+d2.Second);
+							c.AddParameter("@DataHora"		,agora.Year+"-"+agora.Month+"-"+agora.Day+" "+agora.Hour+":"+agora.Minute+":"+agora.Second);
 							c.AddParameter("@IdTerminal"	,Convert.ToInt32(Request["vid"]));
 							SqlDataReader ret=c.ExecuteSpDataReader("webOP0941TXT");
 							
@@ -296,14 +296,14 @@ namespace dorvenex {
 							while (dr.Read()) {
 								Response.Write
 									("#"+dr.GetValue(0).ToString()+
-									"#"+ta(dr.GetValue(1).ToString())+
+									"#"+tiraAcentos(dr.GetValue(1).ToString())+
 									"#"+dr.GetValue(2).ToString()+
-									"#"+ta(dr.GetValue(3).ToString())+
+									"#"+tiraAcentos(dr.GetValue(3).ToString())+
 									"#"+dr.GetValue(4).ToString()+
 									"#"+dr.GetValue(5).ToString()+
 									"#"+dr.GetValue(6).ToString()+
 									"#"+dr.GetValue(7).ToString()+
-									"#"+ta(dr.GetValue(8).ToString())+
+									"#"+tiraAcentos(dr.GetValue(8).ToString())+
 									"#"+dr.GetValue(9).ToString()+
 									"#"+dr.GetValue(10).ToString()+
 									"#"+dr.GetValue(11).ToString()+
@@ -326,15 +326,13 @@ namespace dorvenex {
 					try {
 						DateTime di = Convert.ToDateTime(Request["din"].Replace("|"," "),new System.Globalization.CultureInfo("pt-BR",false));
 						DateTime df = Convert.ToDateTime(Request["dif"].Replace("|"," "),new System.Globalization.CultureInfo("pt-BR",false));
-						string ds=Request["din"];
-						string da=Request["dif"];
 						//
 						string myDin=di.Year+"-"+di.Month+"-"+di.Day+" "+di.Hour+":"+di.Minute+":"+di.Second;
 						string myDfi=df.Year+"-"+df.Month+"-"+df.Day+" "+df.Hour+":"+df.Minute+":"+df.Second;
 						
-						int T1 = Convert.ToInt32(Request["vid"]);
+						int idTerminal = Convert.ToInt32(Request["vid"]);
 						
-						c.AddParameter("@IDTerminal",T1);
+						c.AddParameter("@IDTerminal",idTerminal);
 						c.AddParameter("@Din",myDin);
 						c.AddParameter("@Dfi",myDfi);
 						dr = c.ExecuteSpDataReader("webOP0970TXT");
@@ -342,14 +340,14 @@ namespace dorvenex {
 							while (dr.Read()) {
 								Response.Write
 									("#"+dr.GetValue(0).ToString()+
-									"#"+ta(dr.GetValue(1).ToString())+
+									"#"+tiraAcentos(dr.GetValue(1).ToString())+
 									"#"+dr.GetValue(2).ToString()+
-									"#"+ta(dr.GetValue(3).ToString())+
+									"#"+tiraAcentos(dr.GetValue(3).ToString())+
 									"#"+dr.GetValue(4).ToString()+
 									"#"+dr.GetValue(5).ToString()+
 									"#"+dr.GetValue(6).ToString()+
 									"#"+dr.GetValue(7).ToString()+
-									"#"+ta(dr.GetValue(8).ToString())+
+									"#"+tiraAcentos(dr.GetValue(8).ToString())+
 									"#"+dr.GetValue(9).ToString()+
 									"#"+dr.GetValue(10).ToString()+
 									"#"+dr.GetValue(11).ToString()+
@@ -360,7 +358,7 @@ namespace dorvenex {
 							}
 						}
 						else {
-							Response.Write("Terminal: "+T1+"<br>Inicio: "+myDin+"<br>Fim   : "+myDfi);
+							Response.Write("Terminal: "+idTerminal+"<br>Inicio: "+myDin+"<br>Fim   : "+myDfi);
 						}
 						dr.Close();
 						dr=null;
@@ -529,7 +527,7 @@ namespace dorvenex {
 			Response.Redirect("erroiaw.aspx?pag="+Server.UrlEncode(pagina)+"&rot="+Server.UrlEncode(rotina)+"&src="+Server.UrlEncode(srce)+"&msg="+Server.UrlEncode(mensagem)+"&ip="+Server.UrlEncode(ip)+"&qry="+Server.UrlEncode(qry));
 		}
 	
-		private string ta(string s) {
+		private string tiraAcentos(string s) {
 			if (s==null) return "";
 			string s2 = "";
 			s2 = s.Replace("ã","a");
