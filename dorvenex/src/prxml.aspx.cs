@@ -25,8 +25,6 @@ namespace dorvenex
 			string varRetorno = "";
 			//Faz a captação do tipo de operação
 			int varOperacao = System.Convert.ToInt16(Request["op"]);
-			//Faz a captação do IP do usuário
-			string strIP = System.Convert.ToString(Request["ip"]);
 			//Cria a instancia para classe DataLayer
 			DataLayer dlnConsulta = new DataLayer();
 			//Cria a instancia de leitura de dados
@@ -155,8 +153,8 @@ namespace dorvenex
 						}
 						drdConsulta.Close();
 						drdConsulta = null;
-					}catch(Exception err3) {
-						this.desviarPaginaErro("prxml.aspx", "OP1100", err3.Source, err3.Message);
+					}catch(Exception err) {
+						this.desviarPaginaErro("prxml.aspx", "OP1100", err.Source, err.Message);
 					}
 					break;
 
@@ -219,8 +217,8 @@ namespace dorvenex
 						}
 						drdConsulta.Close();
 						drdConsulta = null;
-					}catch(Exception err3) {
-						this.desviarPaginaErro("prxml.aspx", "OP1125", err3.Source, err3.Message);
+					}catch(Exception err) {
+						this.desviarPaginaErro("prxml.aspx", "OP1125", err.Source, err.Message);
 					}
 					break;			
 	
@@ -244,8 +242,8 @@ namespace dorvenex
 						}
 						drdConsulta.Close();
 						drdConsulta = null;
-					}catch(Exception err3) {
-						this.desviarPaginaErro("prxml.aspx", "OP1130", err3.Source, err3.Message);
+					}catch(Exception err) {
+						this.desviarPaginaErro("prxml.aspx", "OP1130", err.Source, err.Message);
 					}
 					break;
 
@@ -365,7 +363,7 @@ namespace dorvenex
  								tmpXmlWriter.WriteElementString("IDTerminal",drdConsulta.GetValue(2).ToString());
 								tmpXmlWriter.WriteElementString("VeiculoN",drdConsulta.GetValue(3).ToString());
 								tmpXmlWriter.WriteElementString("Placas",drdConsulta.GetValue(4).ToString());
-								//3.13 permissao de acesso 
+								//permissao de acesso 
 								tmpXmlWriter.WriteElementString("Permissao",drdConsulta.GetValue(5).ToString());
 
 								tmpXmlWriter.WriteEndElement();
@@ -438,9 +436,9 @@ namespace dorvenex
 
 		private void desviarPaginaErro (string pagina, string rotina, string srce, string mensagem)
 		{
-			String quryString = Request.ServerVariables.Get("QUERY_STRING");
+			String queryString = Request.ServerVariables.Get("QUERY_STRING");
 			string remoteIP = Request.ServerVariables.Get("REMOTE_ADDR");
-			Response.Redirect("erroiaw.aspx?pag=" + Server.UrlEncode(pagina) + "&rot=" + Server.UrlEncode(rotina) + "&src=" + Server.UrlEncode(srce) + "&msg=" + Server.UrlEncode(mensagem) + "&ip=" + Server.UrlEncode(remoteIP) + "&qry=" + Server.UrlEncode(quryString));
+			Response.Redirect("erroiaw.aspx?pag=" + Server.UrlEncode(pagina) + "&rot=" + Server.UrlEncode(rotina) + "&src=" + Server.UrlEncode(srce) + "&msg=" + Server.UrlEncode(mensagem) + "&ip=" + Server.UrlEncode(remoteIP) + "&qry=" + Server.UrlEncode(queryString));
 		}
 				
 		#region Web Form Designer generated code
