@@ -292,7 +292,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.Float;
             // The double is sent as its ToString text. That text follows the current culture, so
             // the decimal separator can differ between machines.
@@ -305,7 +304,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.VarChar;
             // The size is the string's own length, so "abc" gives VarChar(3). A null value throws
             // here, before anything is queued.
@@ -317,7 +315,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.BigInt;
             // Size 8 matches the eight bytes of a BigInt.
             oP = new Parameter(sParameterName, lP, lD, 8, Value.ToString());
@@ -329,7 +326,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.DateTime;
             // The date is held as text with its milliseconds, in a form that parses back in any
             // culture.
@@ -342,7 +338,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.Bit;
             // Size 1 fits a Bit, and the text "True" or "False" is turned back into a boolean in
             // ConvertParameterToSqlParameter.
@@ -355,7 +350,6 @@ namespace PersistDataLayer
             SqlDbType lP;
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             lP = SqlDbType.Decimal;
             // Size 20 is passed as the parameter size, and the value travels as culture-formatted
             // text.
@@ -367,7 +361,6 @@ namespace PersistDataLayer
         {
             ParameterDirection lD = ParameterDirection.Input;
             Parameter oP = null;
-            lD = ParameterDirection.Input;
             oP = new Parameter(sParameterName, lD, oValue.ToString());
             m_oParmList.Add(oP);
         }
@@ -419,10 +412,9 @@ namespace PersistDataLayer
             return oCn;
         }
 
-        private void Disconnect(SqlConnection oCn1)
+        private void Disconnect(SqlConnection oConnection)
         {
-            oCn1.Close();
-            oCn1 = null;
+            oConnection.Close();
         }
 
         /// <summary>
